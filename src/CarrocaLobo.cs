@@ -224,13 +224,14 @@ namespace Montarias
                 // The hitch points are converted with Local now, because the frame they depend on
                 // is destroyed below. They sit 0.25 behind the shaft tips.
                 CarrocaAtrelavel.Configurar(clone, attach, new[] { "Wolf" }, "lobo",
-                    alcance: 0.35f, retorno: 5f, arrasto: -1f, empuxo: float.NaN, manter: 4f,
-                    pontaDireita: pontaDireita, pontaEsquerda: pontaEsquerda,
-                    folga: 0.50f,
-                    engates: new[] { (Local(new Vector3(0.7f, 0.12f, 0.5f)), engate),
-                                     (Local(new Vector3(-0.7f, 0.12f, 0.5f)), engate) });
+                    0.35f, 5f, -1f, float.NaN, 4f,
+                    pontaDireita, pontaEsquerda,
+                    0.50f,
+                    new[] { (Local(new Vector3(0.7f, 0.12f, 0.5f)), engate),
+                            (Local(new Vector3(-0.7f, 0.12f, 0.5f)), engate) });
             }
 
+            clone.AddComponent<DiagCarroca>();
             Object.DestroyImmediate(fonte); // sobrou da troca de visuais
             // Nothing is parented to the frame, so destroying it removes no part of the cart.
             Object.DestroyImmediate(quadro.gameObject);

@@ -332,6 +332,7 @@ internal static class CarrocaLox
         // Wheel and rim models were reparented onto the wheels before this, so they survive. The
         // rest of the source copy goes.
         Object.DestroyImmediate(fonte);
+        piece.AddComponent<DiagCarroca>();
 
         var piece_cfg = new PieceConfig
         {

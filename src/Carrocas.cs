@@ -32,6 +32,7 @@ internal static class Carrocas
         {
             Plugin.Log.LogWarning("AttachPoint da Cart nao encontrado; a carroca do javali fica sem engate.");
         }
+        carroca.AddComponent<DiagCarroca>();
         // Two wheels here, against four for the lox cart.
         var pieceCarroca = new PieceConfig
         {
