@@ -89,7 +89,8 @@ static void Usar(string nome, int n)
 static string Requisitos(Piece.Requirement[] requisitos) =>
     string.Join(", ", requisitos.Select(r => $"{(r.m_resItem != null ? r.m_resItem.name : "?")} {r.m_amount}"));
 
-static string Estacao(CraftingStation estacao) => estacao != null ? estacao.m_name : "-";
+static string Estacao(CraftingStation estacao) =>
+    estacao != null ? $"{Utils.GetPrefabName(estacao.gameObject)} ({estacao.m_name})" : "-";
 
 static void Listar()
 {

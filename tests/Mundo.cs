@@ -22,7 +22,7 @@ public abstract class Mundo : IDisposable
         System.Console.SetOut(Saida);
     }
 
-    protected void Iniciar(string? config = null)
+    protected void Iniciar(string config = null)
     {
         if (config != null)
         {

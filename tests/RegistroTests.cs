@@ -122,7 +122,7 @@ public class RegistroTests : Mundo
     [Fact]
     public void ODiagnosticoRegistraSoAsTresPrimeirasCarrocas()
     {
-        typeof(DiagCarroca).GetField("_registros", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, 0);
+        typeof(DiagCarroca).GetField("_registros", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
         Colocar("MV_Carroca_Javali", 4f);
         Colocar(CarrocaLox.Nome, 10f);
         Colocar(CarrocaLobo.Nome, 20f);

@@ -74,7 +74,10 @@ namespace UnityEngine
                 ColorComponents.RedGreenBlueAlpha, arquivo);
         }
 
-        public static void CaptureScreenshotIntoRenderTexture(RenderTexture renderTexture) => Graphics.Blit(renderTexture, renderTexture);
+        public static void CaptureScreenshotIntoRenderTexture(RenderTexture renderTexture)
+        {
+            if (!renderTexture) throw new ArgumentNullException(nameof(renderTexture));
+        }
     }
 
     public static class ImageConversion

@@ -62,11 +62,8 @@ public class Object
 
     public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-    {
-        T copia = Copiar(original, null, false, t => t.SetPositionAndRotation(position, rotation));
-        return copia;
-    }
+    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
+        Copiar(original, null, false, t => t.SetPositionAndRotation(position, rotation));
 
     public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
         Copiar(original, parent, worldPositionStays, null);
