@@ -43,7 +43,6 @@ public static class EngineHost
         lock (proximoQuadro) proximoQuadro.Clear();
         Physics.Ignorados.Clear();
         Time.time = Time.unscaledTime = 0f;
-        Time.frameCount = 0;
         Input.Reiniciar();
     }
 
@@ -55,10 +54,8 @@ public static class EngineHost
         double espera = Quadro - Relogio.Elapsed.TotalSeconds;
         if (espera > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(espera));
         Relogio.Restart();
-        Time.deltaTime = Quadro;
         Time.time += Quadro;
         Time.unscaledTime += Quadro;
-        Time.frameCount++;
         Input.ComecarQuadro();
         Action[] acoes;
         lock (proximoQuadro)
@@ -106,8 +103,6 @@ public static class Time
 {
     public static float time { get; internal set; }
     public static float unscaledTime { get; internal set; }
-    public static float deltaTime { get; internal set; }
-    public static int frameCount { get; internal set; }
 }
 
 public enum KeyCode

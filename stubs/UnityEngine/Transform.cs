@@ -19,8 +19,6 @@ public sealed class Transform : Component, IEnumerable
         set => SetParent(value);
     }
 
-    public int childCount => filhos.Count;
-    public Transform GetChild(int index) => filhos[index];
     public IEnumerator GetEnumerator() => filhos.ToArray().GetEnumerator();
 
     public Vector3 position

@@ -67,7 +67,6 @@ public class Character : MonoBehaviour
 
     public static List<Character> GetAllCharacters() => Personagens;
 
-    public float GetHealth() => vida;
     public void SetHealth(float health) => vida = health;
     public bool IsDead() => vida <= 0f;
     public bool IsTamed() => domado;
