@@ -37,6 +37,8 @@ public static class GameHost
         Animal("Boar", 5f, 20f, new Vector3(0.6f, 0.7f, 1.1f), false);
         Animal("Wolf", 9f, 80f, new Vector3(0.5f, 0.9f, 1.4f), true);
         Animal("Deer", 9f, 10f, new Vector3(0.5f, 1.3f, 1.4f), null);
+        Animal("Hen", 3f, 10f, new Vector3(0.3f, 0.4f, 0.4f), false);
+        Animal("Asksvin", 10f, 400f, new Vector3(0.9f, 1.6f, 2.6f), true);
         Item("Wood", "$item_wood");
         Item("BronzeNails", "$item_bronzenails");
         var martelo = Item("Hammer", "$item_hammer");
