@@ -36,8 +36,7 @@ public class AssetBundle : Object
             }
             t.localPosition = new Vector3(n[0], n[1], n[2]);
             if (n.Length < 6) continue;
-            t.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "box", bounds = new Bounds(Vector3.zero, new Vector3(n[3], n[4], n[5])) };
-            t.gameObject.AddComponent<MeshRenderer>().sharedMaterial = material;
+            MeshRenderer.CaixaEmBranco(t.gameObject, "box", new Vector3(n[3], n[4], n[5]), material);
         }
         return bundle;
     }

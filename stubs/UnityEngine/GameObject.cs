@@ -74,8 +74,7 @@ public sealed class GameObject : Object
     public static GameObject CreatePrimitive(PrimitiveType type)
     {
         var go = new GameObject(type.ToString());
-        go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, Vector3.one) };
-        go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        MeshRenderer.CaixaEmBranco(go, type.ToString(), Vector3.one);
         go.AddComponent<BoxCollider>();
         return go;
     }

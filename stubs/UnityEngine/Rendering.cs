@@ -70,6 +70,13 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
+        /// <summary>Gives the object a blank box of that size to draw, with that material or else the standard one.</summary>
+        internal static void CaixaEmBranco(GameObject go, string nome, Vector3 tamanho, Material material = null)
+        {
+            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = nome, bounds = new Bounds(Vector3.zero, tamanho) };
+            go.AddComponent<MeshRenderer>().sharedMaterial = material ?? new Material(Shader.Find("Standard"));
+        }
+
         public override Bounds bounds
         {
             get

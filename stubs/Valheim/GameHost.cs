@@ -69,8 +69,7 @@ public static class GameHost
     private static GameObject Caixa(string nome, Transform pai, Vector3 local, Vector3 tamanho, Material material = null)
     {
         GameObject go = Objeto(nome, pai, local);
-        go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = nome, bounds = new Bounds(Vector3.zero, tamanho) };
-        go.AddComponent<MeshRenderer>().sharedMaterial = material ?? new Material(Shader.Find("Standard"));
+        MeshRenderer.CaixaEmBranco(go, nome, tamanho, material);
         return go;
     }
 
