@@ -53,6 +53,8 @@ static float Numero(string texto) => float.Parse(texto, CultureInfo.InvariantCul
 
 static Transform Jogador() => Player.m_localPlayer.transform;
 
+static PieceTable Martelo() => ObjectDB.instance.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
+
 // Root objects in the world, nearest to the player first.
 static GameObject[] NoMundo(string nome) => Object.FindObjectsOfType<GameObject>()
     .Where(g => g.transform.parent == null && g.name.StartsWith(nome, StringComparison.Ordinal))
@@ -60,7 +62,7 @@ static GameObject[] NoMundo(string nome) => Object.FindObjectsOfType<GameObject>
 
 static void Colocar(string nome, float metros)
 {
-    PieceTable tabela = ObjectDB.instance.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
+    PieceTable tabela = Martelo();
     GameObject prefab = tabela.m_pieces.FirstOrDefault(x => x.name == nome);
     if (prefab == null)
     {
@@ -94,7 +96,7 @@ static string Estacao(CraftingStation estacao) =>
 
 static void Listar()
 {
-    PieceTable tabela = ObjectDB.instance.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
+    PieceTable tabela = Martelo();
     System.Console.WriteLine("Hammer pieces:");
     foreach (Piece peca in tabela.m_pieces.Select(x => x.GetComponent<Piece>()))
         System.Console.WriteLine($"  {peca.name} \"{peca.m_name}\" at {Estacao(peca.m_craftingStation)}: {Requisitos(peca.m_resources)}");
