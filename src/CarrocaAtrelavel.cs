@@ -182,12 +182,14 @@ internal class CarrocaAtrelavel : MonoBehaviour
 		{
 			return false;
 		}
-		// Moves the cart so that its hitch point sits folga behind the animal, turned only by the
-		// animal's yaw so the animal's tilt is not copied. Example: a hitch point at local z 2
-		// with folga 0.25 puts the cart origin 2.25 m behind the animal.
 		Vector3 val = base.transform.InverseTransformPoint(ponto.position);
+		// A negative alturaEngate means the hitch point's own height on the cart is used.
+		float num = ((alturaEngate >= 0f) ? alturaEngate : val.y);
+		// Moves the cart so that its hitch point sits folga behind the animal and num above it,
+		// turned only by the animal's yaw so the animal's tilt is not copied. Example: a hitch
+		// point at local z 2 with folga 0.25 puts the cart origin 2.25 m behind the animal.
 		Quaternion val2 = Quaternion.Euler(0f, ((Component)animal).transform.eulerAngles.y, 0f);
-		Vector3 val3 = val2 * new Vector3(val.x, 0f, val.z + folga);
+		Vector3 val3 = val2 * new Vector3(val.x, val.y - num, val.z + folga);
 		base.transform.SetPositionAndRotation(((Component)animal).transform.position - val3, val2);
 		// Pushes the teleport to physics before the joint is added, so the joint starts from the
 		// new pose.
@@ -201,8 +203,6 @@ internal class CarrocaAtrelavel : MonoBehaviour
 			val5.velocity = Vector3.zero;
 			val5.angularVelocity = Vector3.zero;
 		}
-		// A negative alturaEngate means the hitch point's own height on the cart is used.
-		float num = ((alturaEngate >= 0f) ? alturaEngate : val.y);
 		ConfigurableJoint val6 = base.gameObject.AddComponent<ConfigurableJoint>();
 		val6.connectedBody = component;
 		val6.autoConfigureConnectedAnchor = false;
@@ -406,12 +406,12 @@ internal class CarrocaAtrelavel : MonoBehaviour
 			Object.Destroy((Object)(object)_junta);
 		}
 		// Drag is restored only if an animal was hitched, because _arrastoOriginal is saved only
-		// then.
-		if ((Object)(object)_corpo != (Object)null && (Object)(object)_animal != (Object)null)
+		// then. The animal may already be destroyed, so the reference itself is checked.
+		if ((Object)(object)_corpo != (Object)null && (object)_animal != null)
 		{
 			_corpo.angularDrag = _arrastoOriginal;
 		}
-		if ((Object)(object)_animal != (Object)null)
+		if ((object)_animal != null)
 		{
 			_animal.m_runSpeed = _corridaOriginal;
 			Ocupados.Remove(_animal);
@@ -422,8 +422,8 @@ internal class CarrocaAtrelavel : MonoBehaviour
 
 	private void Update()
 	{
-		// A broken joint or a dead animal ends the hitch.
-		if ((Object)(object)_animal != (Object)null && ((Object)(object)_junta == (Object)null || _animal.IsDead()))
+		// A broken joint, or an animal that is dead or already destroyed, ends the hitch.
+		if ((object)_animal != null && ((Object)(object)_animal == (Object)null || (Object)(object)_junta == (Object)null || _animal.IsDead()))
 		{
 			Desatrelar();
 		}

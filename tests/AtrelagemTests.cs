@@ -108,6 +108,16 @@ public class AtrelagemTests : Mundo
         Assert.False(carroca.GetComponent<CarrocaAtrelavel>().Atrelado);
         Assert.False(outra.GetComponent<CarrocaAtrelavel>().Atrelado);
         Assert.All(Animais("Wolf"), c => Assert.Equal(9f, c.m_runSpeed));
+
+        GameObject doJavali = Colocar("MV_Carroca_Javali", 3f);
+        Console("mv_domado Boar");
+        Usar(doJavali);
+        Object.Destroy(Animais("Boar").Single().gameObject);
+        EngineHost.Step();
+        EngineHost.Step();
+
+        Assert.Null(doJavali.GetComponent<ConfigurableJoint>());
+        Assert.Equal(0.05f, doJavali.GetComponent<Rigidbody>().angularDrag);
     }
 
     [Fact]
