@@ -17,7 +17,7 @@ internal class PontoAtrelarInteracao : MonoBehaviour, Hoverable, Interactable
 
 	public string GetHoverText()
 	{
-		if ((Object)(object)carroca == (Object)null)
+		if (carroca == null)
 		{
 			return "";
 		}
@@ -33,7 +33,7 @@ internal class PontoAtrelarInteracao : MonoBehaviour, Hoverable, Interactable
 	public bool Interact(Humanoid user, bool hold, bool alt)
 	{
 		// Holding the key does nothing, so one press toggles only once.
-		if (hold || (Object)(object)carroca == (Object)null)
+		if (hold || carroca == null)
 		{
 			return false;
 		}
@@ -43,14 +43,13 @@ internal class PontoAtrelarInteracao : MonoBehaviour, Hoverable, Interactable
 			user.Message(MessageHud.MessageType.Center, Maiuscula(carroca.nomeAnimal) + " desatrelado");
 			return true;
 		}
-		Character val = carroca.ProcurarAnimal();
-		if ((Object)(object)val == (Object)null)
+		Character animal = carroca.ProcurarAnimal();
+		if (animal == null)
 		{
-			// 12 is the same radius that ProcurarAnimal searches.
-			user.Message(MessageHud.MessageType.Center, $"Nenhum {carroca.nomeAnimal} domado a menos de {12f:0} m");
+			user.Message(MessageHud.MessageType.Center, $"Nenhum {carroca.nomeAnimal} domado a menos de {CarrocaAtrelavel.Distancia:0} m");
 			return true;
 		}
-		user.Message(MessageHud.MessageType.Center, carroca.Atrelar(val) ? (Maiuscula(carroca.nomeAnimal) + " atrelado") : "Não foi possível atrelar");
+		user.Message(MessageHud.MessageType.Center, carroca.Atrelar(animal) ? (Maiuscula(carroca.nomeAnimal) + " atrelado") : "Não foi possível atrelar");
 		return true;
 	}
 
