@@ -30,9 +30,9 @@ namespace Montarias
             var raiz = clone.transform;
             var rb = clone.GetComponent<Rigidbody>();
             var vagon = clone.GetComponent<Vagon>();
-            var pelePropria = raiz.Find("Vagon");
+            var carroceria = raiz.Find("Vagon");
             // If any of these parts is missing, the clone is left unregistered.
-            if (pelePropria == null || vagon == null || rb == null)
+            if (carroceria == null || vagon == null || rb == null)
             {
                 Plugin.Log.LogError("Estrutura inesperada da Cart; carroca do lobo nao registrada.");
                 return;
@@ -71,7 +71,7 @@ namespace Montarias
             // visual das tres variacoes (new/worn/broken)
             foreach (var nome in new[] { "new", "worn", "broken" })
             {
-                var pasta = pelePropria.Find(nome);
+                var pasta = carroceria.Find(nome);
                 if (pasta == null) continue;
                 // The children are copied to a list first, because destroying them while
                 // enumerating the transform changes the sequence.
@@ -91,11 +91,11 @@ namespace Montarias
             }
 
             // as rodas da Cart recebem as rodas do lobo
-            var compB = raiz.Find("Wheel1");
-            var compA = raiz.Find("Wheel2");
-            if (compB == null || compA == null) { Plugin.Log.LogError("Rodas da Cart nao encontradas."); return; }
+            var wheel1 = raiz.Find("Wheel1");
+            var wheel2 = raiz.Find("Wheel2");
+            if (wheel1 == null || wheel2 == null) { Plugin.Log.LogError("Rodas da Cart nao encontradas."); return; }
             // a roda do jogo perde o proprio visual
-            foreach (var roda in new[] { compB, compA })
+            foreach (var roda in new[] { wheel1, wheel2 })
             {
                 var rende = roda.GetComponent<MeshRenderer>();
                 if (rende != null) Object.DestroyImmediate(rende);
@@ -104,22 +104,22 @@ namespace Montarias
             }
 
             // The two hubs face opposite ways, mirrored across the cart's length.
-            compB.localRotation = Quaternion.Euler(0f, 270f, 0f);
-            compA.localRotation = Quaternion.Euler(0f, 90f, 0f);
+            wheel1.localRotation = Quaternion.Euler(0f, 270f, 0f);
+            wheel2.localRotation = Quaternion.Euler(0f, 90f, 0f);
             // raio do jogo 51 cm; raio da malha 55 cm x 3/4
             float reduzir = RaioRodaModelo * Escala;
             foreach (var t in rodasDoLobo)
             {
                 // The side is chosen by the sign of x in root space, and x = 0 goes to Wheel1.
                 // With more than one wheel on a side, the last one sets the hub position.
-                var cre = raiz.InverseTransformPoint(t.position).x >= 0f ? compB : compA;
+                var cubo = raiz.InverseTransformPoint(t.position).x >= 0f ? wheel1 : wheel2;
                 // The hub moves onto the wheel before the wheel is attached keeping its world
                 // position, so zeroing localPosition leaves it in place.
-                cre.position = t.position;
+                cubo.position = t.position;
                 // Hub scale 0.4125/0.51 ≈ 0.809 and wheel scale 0.51/0.55 ≈ 0.927 multiply to 0.75
                 // = Escala.
-                cre.localScale = Vector3.one * (reduzir / RaioRodaDoJogo);
-                t.SetParent(cre, true);
+                cubo.localScale = Vector3.one * (reduzir / RaioRodaDoJogo);
+                t.SetParent(cubo, true);
                 t.localScale = Vector3.one * (RaioRodaDoJogo / RaioRodaModelo);
                 t.localPosition = Vector3.zero;
                 // a roda do lobo recebe a madeira escura
@@ -130,7 +130,7 @@ namespace Montarias
             }
 
             // as juntas seguem as rodas na nova posicao
-            foreach (var cubo in new[] { compB, compA })
+            foreach (var cubo in new[] { wheel1, wheel2 })
                 foreach (var junta in cubo.GetComponents<Joint>())
                 {
                     // connectedAnchor is recomputed only where it is not auto-configured.
@@ -141,12 +141,12 @@ namespace Montarias
                 }
 
             // A hub without a Rigidbody is dropped from the list.
-            vagon.m_wheels = new[] { compB.GetComponent<Rigidbody>(), compA.GetComponent<Rigidbody>() }
+            vagon.m_wheels = new[] { wheel1.GetComponent<Rigidbody>(), wheel2.GetComponent<Rigidbody>() }
                 .Where(x => x != null).ToArray();
 
             // ---------------------------------------------------------------- Colliders
             // TROCADOS pelos da carroca pequena.
-            var antigoC = pelePropria.Find("colliders");
+            var antigoC = carroceria.Find("colliders");
             if (antigoC != null)
             {
                 foreach (var filho in antigoC.Cast<Transform>().ToList())
@@ -178,14 +178,14 @@ namespace Montarias
                 Caixa("ponta_d", new Vector3(0.7f, 0.06f, 0.75f), new Vector3(0.1f, 0.12f, 0.3f), false);
                 Caixa("ponta_e", new Vector3(-0.7f, 0.06f, 0.75f), new Vector3(0.1f, 0.12f, 0.3f), false);
             }
-            var boxAntigo = pelePropria.GetComponent<BoxCollider>();
+            var boxAntigo = carroceria.GetComponent<BoxCollider>();
             if (boxAntigo != null)
             {
                 // This collider is not under the frame, so the scale is applied by hand, giving
-                // 1.125 × 0.675 × 2.1. The center is converted from model space into pelePropria's
+                // 1.125 × 0.675 × 2.1. The center is converted from model space into carroceria's
                 // space.
                 boxAntigo.size = new Vector3(1.5f, 0.9f, 2.8f) * Escala;
-                boxAntigo.center = pelePropria.InverseTransformPoint(quadro.TransformPoint(
+                boxAntigo.center = carroceria.InverseTransformPoint(quadro.TransformPoint(
                     new Vector3(0.00f, 0.85f, -1.6f)));
             }
 
