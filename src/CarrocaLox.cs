@@ -50,8 +50,8 @@ internal static class CarrocaLox
         Transform raiz = piece.transform;
         var rbCarroca = piece.GetComponent<Rigidbody>();
         var vagon = piece.GetComponent<Vagon>();
-        Transform search = raiz.Find("Vagon");
-        if (search == null || vagon == null || rbCarroca == null)
+        Transform carroceria = raiz.Find("Vagon");
+        if (carroceria == null || vagon == null || rbCarroca == null)
         {
             Plugin.Log.LogError("Estrutura inesperada da Cart; carroca do lox nao registrada.");
             return;
@@ -74,7 +74,7 @@ internal static class CarrocaLox
 
         foreach (string estado in new[] { "new", "worn", "broken" })
         {
-            Transform host = search.Find(estado);
+            Transform host = carroceria.Find(estado);
             if (host == null)
             {
                 Plugin.Log.LogWarning($"Estado {estado} nao encontrado na Cart.");
@@ -136,13 +136,13 @@ internal static class CarrocaLox
 
             // Varais ficam com a madeira escura.
             Materiais.Aplicar(copia);
-            Material secProp = Materiais.MadeiraEscura();
-            if (secProp != null)
+            Material madeira = Materiais.MadeiraEscura();
+            if (madeira != null)
             {
                 foreach (Renderer rVarais in copia.GetComponentsInChildren<Renderer>(true)
                              .Where(x => x.name.StartsWith("Carroca_Varal")))
                 {
-                    rVarais.sharedMaterials = Enumerable.Repeat(secProp, rVarais.sharedMaterials.Length).ToArray();
+                    rVarais.sharedMaterials = Enumerable.Repeat(madeira, rVarais.sharedMaterials.Length).ToArray();
                 }
             }
         }
@@ -156,13 +156,13 @@ internal static class CarrocaLox
             Plugin.Log.LogError("Rodas da Cart nao encontradas.");
             return;
         }
-        foreach (Transform teste in new[] { wheel1, wheel2 })
+        foreach (Transform roda in new[] { wheel1, wheel2 })
         {
-            var msh = teste.GetComponent<MeshRenderer>();
+            var msh = roda.GetComponent<MeshRenderer>();
             // Only the Cart's mesh is stripped. The wheel's rigidbody, joints and colliders stay
             // and keep driving the physics.
             if (msh != null) Object.DestroyImmediate(msh);
-            Transform mask = teste.Find("default");
+            Transform mask = roda.Find("default");
             if (mask != null) Object.DestroyImmediate(mask.gameObject);
         }
         wheel1.localRotation = Quaternion.Euler(0f, 270f, 0f);
@@ -209,12 +209,12 @@ internal static class CarrocaLox
             modeloAro.localScale = Vector3.one * (RaioRodaDoJogo / raio);
             modeloRoda.localPosition = Vector3.zero;
             modeloAro.localPosition = Vector3.zero;
-            Material secRoda = Materiais.MadeiraEscura();
-            if (secRoda != null)
+            Material madeira = Materiais.MadeiraEscura();
+            if (madeira != null)
             {
                 foreach (Renderer r in t.GetComponentsInChildren<Renderer>(true))
                 {
-                    r.sharedMaterials = Enumerable.Repeat(secRoda, r.sharedMaterials.Length).ToArray();
+                    r.sharedMaterials = Enumerable.Repeat(madeira, r.sharedMaterials.Length).ToArray();
                 }
             }
             else
@@ -242,7 +242,7 @@ internal static class CarrocaLox
         vagon.m_wheels = rodas.Select(r => r.t.GetComponent<Rigidbody>()).Where(x => x != null).ToArray();
 
         // --- colisão em caixas no lugar dos colisores originais ---
-        Transform colisores = search.Find("colliders");
+        Transform colisores = carroceria.Find("colliders");
         if (colisores != null)
         {
             foreach (Transform c in colisores.Cast<Transform>().ToList())
@@ -266,13 +266,13 @@ internal static class CarrocaLox
             Caixa("fundo", V(0f, 1.05f, -1.4f), V(1.6f, 0.6f, 0.07f));
             Caixa("frente", V(0f, 0.9f, 1.4f), V(1.6f, 0.3f, 0.07f));
         }
-        var boxOriginal = search.GetComponent<BoxCollider>();
+        var boxOriginal = carroceria.GetComponent<BoxCollider>();
         if (boxOriginal != null)
         {
             // V(1.6, 0.8, 2.8) gives 2.0 × 1.0 × 3.5. The centre is converted into the local space
             // of Vagon, where this collider lives.
             boxOriginal.size = V(1.6f, RaioRodas, 2.8f);
-            boxOriginal.center = search.InverseTransformPoint(raiz.TransformPoint(V(0f, 1f, 0f) + Vector3.up * Elevacao));
+            boxOriginal.center = carroceria.InverseTransformPoint(raiz.TransformPoint(V(0f, 1f, 0f) + Vector3.up * Elevacao));
         }
 
         // O Container é alinhado com a caçamba nova.
@@ -295,31 +295,31 @@ internal static class CarrocaLox
             }
         }
         // O engate vai para o ponto de atrelar do modelo.
-        Transform pontaApegarLonge = Achar("Carroca_PontoAtrelar");
-        Transform motivoDoEngate = raiz.Find("AttachPoint");
-        if (pontaApegarLonge != null && motivoDoEngate != null)
+        Transform pontoDoModelo = Achar("Carroca_PontoAtrelar");
+        Transform engate = raiz.Find("AttachPoint");
+        if (pontoDoModelo != null && engate != null)
         {
             // The source copy was placed without the Elevacao lift that the body copies got, so
             // points taken from it are raised by the same amount.
-            motivoDoEngate.position = pontaApegarLonge.position + raiz.up * Elevacao;
+            engate.position = pontoDoModelo.position + raiz.up * Elevacao;
             Transform l0 = raiz.Find("LineAttach0");
             Transform l1 = raiz.Find("LineAttach1");
             // Lines sit 1.75 × 1.25 = 2.1875 m to each side of the hitch.
-            if (l0 != null) l0.position = motivoDoEngate.position + raiz.right * 1.75f * Escala;
-            if (l1 != null) l1.position = motivoDoEngate.position - raiz.right * 1.75f * Escala;
+            if (l0 != null) l0.position = engate.position + raiz.right * 1.75f * Escala;
+            if (l1 != null) l1.position = engate.position - raiz.right * 1.75f * Escala;
         }
         else
         {
             Plugin.Log.LogWarning("Ponto de atrelar nao encontrado; engate da carroca do lox ficou na posicao da Cart original.");
         }
 
-        if (motivoDoEngate != null)
+        if (engate != null)
         {
             // Hitch position in cart-local space. The two tuples place one handle under each line
             // attach, each 0.5 × 0.5 × 1.125 in size.
-            Vector3 na = raiz.InverseTransformPoint(motivoDoEngate.position);
+            Vector3 na = raiz.InverseTransformPoint(engate.position);
             CarrocaAtrelavel.Configurar(
-                piece, motivoDoEngate, new[] { "Lox" }, "lox",
+                piece, engate, new[] { "Lox" }, "lox",
                 Elevacao, 4.5f, -1f, 0.5625f, 1f,
                 raiz.Find("LineAttach0"), raiz.Find("LineAttach1"),
                 1.3f,
