@@ -166,74 +166,72 @@ internal class CarrocaAtrelavel : MonoBehaviour
 		// that no cart already holds. Returns null if there is none.
 		return (from c in Character.GetAllCharacters()
 			where (Object)(object)c != (Object)null && !c.IsDead() && c.IsTamed() && !Ocupados.Contains(c) && especies.Contains(Utils.GetPrefabName(((Component)c).gameObject))
-			where Vector3.Distance(((Component)c).transform.position, p) < 12f
+			where Vector3.Distance(((Component)c).transform.position, p) < Distancia
 			orderby Vector3.Distance(((Component)c).transform.position, p)
 			select c).FirstOrDefault();
 	}
 
 	public bool Atrelar(Character animal)
 	{
-		if (Atrelado || (Object)(object)animal == (Object)null || (Object)(object)_corpo == (Object)null || (Object)(object)ponto == (Object)null)
+		if (Atrelado || animal == null || _corpo == null || ponto == null)
 		{
 			return false;
 		}
-		Rigidbody component = ((Component)animal).GetComponent<Rigidbody>();
-		if ((Object)(object)component == (Object)null)
+		Rigidbody corpoAnimal = animal.GetComponent<Rigidbody>();
+		if (corpoAnimal == null)
 		{
 			return false;
 		}
-		Vector3 val = base.transform.InverseTransformPoint(ponto.position);
+		Vector3 pontoLocal = transform.InverseTransformPoint(ponto.position);
 		// A negative alturaEngate means the hitch point's own height on the cart is used.
-		float num = ((alturaEngate >= 0f) ? alturaEngate : val.y);
-		// Moves the cart so that its hitch point sits folga behind the animal and num above it,
+		float altura = alturaEngate >= 0f ? alturaEngate : pontoLocal.y;
+		// Moves the cart so that its hitch point sits folga behind the animal and altura above it,
 		// turned only by the animal's yaw so the animal's tilt is not copied. Example: a hitch
 		// point at local z 2 with folga 0.25 puts the cart origin 2.25 m behind the animal.
-		Quaternion val2 = Quaternion.Euler(0f, ((Component)animal).transform.eulerAngles.y, 0f);
-		Vector3 val3 = val2 * new Vector3(val.x, val.y - num, val.z + folga);
-		base.transform.SetPositionAndRotation(((Component)animal).transform.position - val3, val2);
+		Quaternion giro = Quaternion.Euler(0f, animal.transform.eulerAngles.y, 0f);
+		Vector3 deslocamento = giro * new Vector3(pontoLocal.x, pontoLocal.y - altura, pontoLocal.z + folga);
+		transform.SetPositionAndRotation(animal.transform.position - deslocamento, giro);
 		// Pushes the teleport to physics before the joint is added, so the joint starts from the
 		// new pose.
 		Physics.SyncTransforms();
 		// Velocity left over from before the teleport would otherwise pull against the joint
 		// straight away.
-		Rigidbody[] componentsInChildren = GetComponentsInChildren<Rigidbody>();
-		foreach (Rigidbody val4 in componentsInChildren)
+		foreach (Rigidbody corpo in GetComponentsInChildren<Rigidbody>())
 		{
-			Rigidbody val5 = val4;
-			val5.velocity = Vector3.zero;
-			val5.angularVelocity = Vector3.zero;
+			corpo.velocity = Vector3.zero;
+			corpo.angularVelocity = Vector3.zero;
 		}
-		ConfigurableJoint val6 = base.gameObject.AddComponent<ConfigurableJoint>();
-		val6.connectedBody = component;
-		val6.autoConfigureConnectedAnchor = false;
-		val6.anchor = val;
+		ConfigurableJoint junta = gameObject.AddComponent<ConfigurableJoint>();
+		junta.connectedBody = corpoAnimal;
+		junta.autoConfigureConnectedAnchor = false;
+		junta.anchor = pontoLocal;
 		// This matches where the teleport put the hitch point, so the joint starts with no error
 		// to correct.
-		val6.connectedAnchor = new Vector3(0f, num, 0f - folga);
+		junta.connectedAnchor = new Vector3(0f, altura, -folga);
 		// Position is locked and yaw is free, so the cart turns behind the animal. Pitch is held
 		// to ±30° and roll to 8°.
-		val6.xMotion = (val6.yMotion = (val6.zMotion = ConfigurableJointMotion.Locked));
-		val6.axis = Vector3.right;
-		val6.secondaryAxis = Vector3.up;
-		val6.angularYMotion = ConfigurableJointMotion.Free;
-		val6.angularXMotion = ConfigurableJointMotion.Limited;
-		val6.lowAngularXLimit = new SoftJointLimit
+		junta.xMotion = junta.yMotion = junta.zMotion = ConfigurableJointMotion.Locked;
+		junta.axis = Vector3.right;
+		junta.secondaryAxis = Vector3.up;
+		junta.angularYMotion = ConfigurableJointMotion.Free;
+		junta.angularXMotion = ConfigurableJointMotion.Limited;
+		junta.lowAngularXLimit = new SoftJointLimit
 		{
 			limit = -30f
 		};
-		val6.highAngularXLimit = new SoftJointLimit
+		junta.highAngularXLimit = new SoftJointLimit
 		{
 			limit = 30f
 		};
-		val6.angularZMotion = ConfigurableJointMotion.Limited;
-		val6.angularZLimit = new SoftJointLimit
+		junta.angularZMotion = ConfigurableJointMotion.Limited;
+		junta.angularZLimit = new SoftJointLimit
 		{
 			limit = 8f
 		};
-		val6.massScale = escalaMassaCarroca;
+		junta.massScale = escalaMassaCarroca;
 		// A pull stronger than this destroys the joint, and Update then unhitches the cart.
-		val6.breakForce = 1000000f;
-		val6.breakTorque = float.PositiveInfinity;
+		junta.breakForce = 1000000f;
+		junta.breakTorque = float.PositiveInfinity;
 		// These values are restored in Desatrelar. The Atrelado check above stops a second hitch
 		// from overwriting them.
 		_arrastoOriginal = _corpo.angularDrag;
@@ -241,11 +239,11 @@ internal class CarrocaAtrelavel : MonoBehaviour
 		_corridaOriginal = animal.m_runSpeed;
 		// Min leaves an animal that is already slower unchanged.
 		animal.m_runSpeed = Mathf.Min(_corridaOriginal, velocidadeMaxima);
-		_junta = val6;
+		_junta = junta;
 		_animal = animal;
 		Ocupados.Add(animal);
 		_impacto = GetComponent<ImpactEffect>();
-		if ((Object)(object)_impacto != (Object)null)
+		if (_impacto != null)
 		{
 			_impactoVelMin = _impacto.m_minVelocity;
 			// Bumps while the cart is towed stay below this threshold. The saved value comes back
@@ -253,12 +251,12 @@ internal class CarrocaAtrelavel : MonoBehaviour
 			_impacto.m_minVelocity = 9999f;
 		}
 		// The local z of the cart's rear. The next cart's animal is sent to a point behind it.
-		_traseiraZ = Materiais.LimitesLocais(base.gameObject).min.z;
+		_traseiraZ = Materiais.LimitesLocais(gameObject).min.z;
 		Ativas.Add(this);
 		// Turns off collisions between this cart and its animal, between this cart and other carts
 		// and their animals, and between this animal and other carts.
 		AjustarColisoes(ignorar: true);
-		Plugin.Log.LogInfo((object)$"{((Object)this).name} atrelada a {((Object)animal).name} ({Ativas.Count} na caravana)");
+		Plugin.Log.LogInfo($"{name} atrelada a {animal.name} ({Ativas.Count} na caravana)");
 		return true;
 	}
 
@@ -360,7 +358,7 @@ internal class CarrocaAtrelavel : MonoBehaviour
 			Vector3 val = carrocaAtrelavel.transform.TransformPoint(new Vector3(0f, 0f, carrocaAtrelavel._traseiraZ));
 			// Example: a rear at local z -1.5 puts the marker 4.5 m behind the leading cart's
 			// origin.
-			_alvo.transform.position = val - carrocaAtrelavel.transform.forward * 3f;
+			_alvo.transform.position = val - carrocaAtrelavel.transform.forward * Espaco;
 			// Calls SetFollowTarget only when the target changes, not on every frame.
 			if ((Object)(object)followTarget != (Object)(object)_alvo)
 			{
@@ -407,7 +405,7 @@ internal class CarrocaAtrelavel : MonoBehaviour
 		}
 		// Drag is restored only if an animal was hitched, because _arrastoOriginal is saved only
 		// then. The animal may already be destroyed, so the reference itself is checked.
-		if ((Object)(object)_corpo != (Object)null && (object)_animal != null)
+		if (_corpo != null && (object)_animal != null)
 		{
 			_corpo.angularDrag = _arrastoOriginal;
 		}
@@ -423,7 +421,7 @@ internal class CarrocaAtrelavel : MonoBehaviour
 	private void Update()
 	{
 		// A broken joint, or an animal that is dead or already destroyed, ends the hitch.
-		if ((object)_animal != null && ((Object)(object)_animal == (Object)null || (Object)(object)_junta == (Object)null || _animal.IsDead()))
+		if ((object)_animal != null && (_animal == null || _junta == null || _animal.IsDead()))
 		{
 			Desatrelar();
 		}
